@@ -1,0 +1,9 @@
+using System;
+
+namespace Zalterix.ColorLibrary
+{
+	public enum ObserverType
+	{
+		TwoDegree
+	}
+}
