@@ -44,7 +44,7 @@ namespace Zalterix.ColorLibrary.Tests
 			p.PatchType = type;
 			p.RemissionValue = remission;
 			p.GraphDValue = ColorTransform.RemissionToGraphD(remission);
-			if (type != null && color > 0)
+			if (color > 0)
 			{
 				p.PatchColor = color;
 				p.PatchColors = new List<int>(new int[] { 0, 0, 0, 0 });
