@@ -426,9 +426,8 @@ namespace Zalterix.ColorLibrary
 						// Determine color correlation as most values for this -> most identical colors
 						double correlationMin = -1;
 						int ppos = 0;
-						// PatchColorsRemission must be non-null here; the loop dereferences it
-						// with no check.
-						for (int i = 0; i < cb.PatchColorsRemission.Count; i++)
+						// Without ink spectra no colour matches, so the patch counts as a mismatch.
+						for (int i = 0; cb.PatchColorsRemission != null && i < cb.PatchColorsRemission.Count; i++)
 						{
 							if (cb.PatchColorsRemission[i] != null)
 							{
@@ -799,11 +798,10 @@ namespace Zalterix.ColorLibrary
 						{
 							noPatchSignal = 100.0;
 						}
-						if (cbPatch.PatchType == "DP")
+						if (cbPatch.PatchType == "DP" && cbPatch.PatchColor != 0)
 						{
 							// For DP the expected coverage is the reference PatchColors entry at
-							// the 1-based PatchColor; this throws if PatchColor is 0 or outside
-							// that list.
+							// the 1-based PatchColor; without a PatchColor it stays 100.
 							noPatchSignal = cb.Patches[cbNextPos].PatchColors[
 								cb.Patches[cbNextPos].PatchColor - 1];
 						}

@@ -176,6 +176,13 @@ namespace Zalterix.ColorLibrary.Tests
 			Assert.True(strip.MatchColorBarIsValid(strip.MatchColorBar(cb, 4, null, out firstPatch, out noOfPatches)));
 			Assert.Equal(3, firstPatch);
 			Assert.Equal(1, strip.Patches[0].PatchColor);
+
+			// no ink spectra on a bar with CAL and NO patches
+			cb = Bar();
+			cb.PatchColorsRemission = null;
+			strip = Strip(6, 6);
+			strip.MatchColorBar(cb, 12, null, out firstPatch, out noOfPatches);
+			Assert.Equal(7, firstPatch);
 		}
 
 		[Fact]
@@ -221,6 +228,8 @@ namespace Zalterix.ColorLibrary.Tests
 			Assert.Equal("NO", CheckedType(cb, 3, faint, false, false));
 			cb.Patches[2].PatchColors[1] = 50;
 			Assert.Equal("DP", CheckedType(cb, 3, faint, false, false));
+			cb.Patches[2].PatchColor = 0;
+			Assert.Equal("DP", CheckedType(cb, 3, Ink(2), false, false));
 			cb.Patches[2].PatchType = "SD0";
 			cb.Patches[2].PatchColors[1] = 100;
 			Assert.Equal("SD0", CheckedType(cb, 3, fainter, false, false));
