@@ -316,12 +316,12 @@ namespace Zalterix.ColorLibrary
 				double correlationOk = 0;
 				double considerPatch = 0;
 				double considerPatchOk = 0;
-				double noPatchType = 0;
+				double noOfTypedPatches = 0;
 
-				GraphD[] cbGraphDList = new GraphD[this.Patches.Count];
-				for (int i = 0; i < cbGraphDList.Length; i++)
+				GraphD[] measuredGraphDList = new GraphD[this.Patches.Count];
+				for (int i = 0; i < measuredGraphDList.Length; i++)
 				{
-					cbGraphDList[i] = ColorTransform.RemissionToGraphD(this.Patches[i].RemissionValue);
+					measuredGraphDList[i] = ColorTransform.RemissionToGraphD(this.Patches[i].RemissionValue);
 				}
 
 
@@ -362,33 +362,32 @@ namespace Zalterix.ColorLibrary
 						cbMeasPatch.PatchType == "SD0" ||
 						cbMeasPatch.PatchType == "SD90")
 					{
-						noPatchType++;
+						noOfTypedPatches++;
 
 						// Determine color correlation as most values for this -> most identical colors
 						if (cb.PatchColorsRemission != null)
 						{
 							if (cbMeasPatch.PatchColor != 0)
 							{
-								int ppos = 0;
-								double correlationMin = -1;
+								int bestColorIndex = 0;
+								double bestCorrelation = -1;
 								for (int i = 0; i < cb.PatchColorsRemission.Count; i++)
 								{
 									if (cb.PatchColorsRemission[i] != null)
 									{
-										GraphD cmeas = cbGraphDList[patchPos];
-										GraphD cbcolor = cbGraphDColors[i];
-										double cmcorr = cmeas.Correlation(cbcolor);
-										if (cmcorr > correlationMin)
+										double correlationPatchColor = measuredGraphDList[patchPos].Correlation(
+											cbGraphDColors[i]);
+										if (correlationPatchColor > bestCorrelation)
 										{
-											correlationMin = cmcorr;
-											ppos = i;
+											bestCorrelation = correlationPatchColor;
+											bestColorIndex = i;
 										}
 									}
 								}
 
 								// PatchColor is 1-based, so a best match at index i counts as
 								// colour i + 1.
-								if (ppos + 1 == cbMeasPatch.PatchColor)
+								if (bestColorIndex + 1 == cbMeasPatch.PatchColor)
 								{
 									correlation ++;
 									considerPatch ++;
@@ -396,7 +395,7 @@ namespace Zalterix.ColorLibrary
 								else
 								{
 									// apply also DP correlation for other colors!
-									double dpcorr = cbGraphDList[patchPos].Correlation(cbGraphD);
+									double dpcorr = measuredGraphDList[patchPos].Correlation(cbGraphD);
 									correlation += dpcorr;
 									considerPatch++;
 									if (dpcorr < 0.9)
@@ -408,7 +407,7 @@ namespace Zalterix.ColorLibrary
 						}
 						else
 						{
-							double dpcorr = cbGraphDList[patchPos].Correlation(cbGraphD);
+							double dpcorr = measuredGraphDList[patchPos].Correlation(cbGraphD);
 							correlation += dpcorr;
 							considerPatch++;
 							if (dpcorr < 0.9)
@@ -421,22 +420,21 @@ namespace Zalterix.ColorLibrary
 
 					if (considerPatchList.Contains(cbMeasPatch.PatchType))
 					{
-						noPatchType++;
+						noOfTypedPatches++;
 
 						// Determine color correlation as most values for this -> most identical colors
-						double correlationMin = -1;
-						int ppos = 0;
+						double bestCorrelation = -1;
 						// Without ink spectra no colour matches, so the patch counts as a mismatch.
 						for (int i = 0; cb.PatchColorsRemission != null && i < cb.PatchColorsRemission.Count; i++)
 						{
 							if (cb.PatchColorsRemission[i] != null)
 							{
-								double correlationPatchColor = cbGraphDList[patchPos].Correlation(
+								double correlationPatchColor = measuredGraphDList[patchPos].Correlation(
 									cbGraphDColors[i]);
 
 								if (cbMeasPatch.PatchType == "DP")
 								{
-									double correlationPaperWhite = cbGraphDList[patchPos].Correlation(paperWhite);
+									double correlationPaperWhite = measuredGraphDList[patchPos].Correlation(paperWhite);
 									if (correlationPatchColor < correlationPaperWhite)
 									{
 										considerPatchOk++;
@@ -447,10 +445,9 @@ namespace Zalterix.ColorLibrary
 								}
 								else
 								{
-									if (correlationPatchColor > correlationMin)
+									if (correlationPatchColor > bestCorrelation)
 									{
-										correlationMin = correlationPatchColor;
-										ppos = i;
+										bestCorrelation = correlationPatchColor;
 									}
 								}
 							}
@@ -461,8 +458,8 @@ namespace Zalterix.ColorLibrary
 						// dense enough to count as printed; otherwise it adds a full point to the
 						// mismatch score.
 						double minCorrelation = 0.95;
-						if (correlationMin > minCorrelation &&
-							cbGraphDList[patchPos].MaxDensity() > m_maxDens)
+						if (bestCorrelation > minCorrelation &&
+							measuredGraphDList[patchPos].MaxDensity() > m_maxDens)
 						{
 							considerPatch ++;
 							considerPatchOk++;
@@ -484,7 +481,7 @@ namespace Zalterix.ColorLibrary
 					// On equal scores the earliest offset wins, because the comparison is strictly
 					// greater.
 					if (correlation > maxCorrelation &&
-						considerPatch > noPatchType * 0.6)
+						considerPatch > noOfTypedPatches * 0.6)
 					{
 						maxCorrelation = correlation;
 						maxOkCorrelation = correlationOk;
