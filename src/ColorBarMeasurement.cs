@@ -755,16 +755,15 @@ namespace Zalterix.ColorLibrary
 				int cbNextPos = (m_firstPatch - 1 + i) % cb.Patches.Count;
 				ColorBarPatchMeasurement cbPatch = cb.Patches[cbNextPos];
 
-				Patches[i].PatchColors = new List<int>(cb.Patches[cbNextPos].PatchColors);
-				Patches[i].PatchColor = cb.Patches[cbNextPos].PatchColor;
+				Patches[i].PatchColors = new List<int>(cbPatch.PatchColors);
+				Patches[i].PatchColor = cbPatch.PatchColor;
 
 				// Only consider color patches
 				if (cbPatch.PatchType != "NO")
 				{
 					// Only color ones that do not look like paper white at all!
 					GraphD gBalanced = ColorTransform.RemissionToGraphD(Patches[i].RemissionValue);
-					GraphD gPattern = ColorTransform.RemissionToGraphD(
-						cb.Patches[cbNextPos].RemissionValue);
+					GraphD gPattern = ColorTransform.RemissionToGraphD(cbPatch.RemissionValue);
 
 					if (paperWhite != null)
 					{
@@ -787,24 +786,23 @@ namespace Zalterix.ColorLibrary
 					else
 					{
 						// "Verify" patch type given the sheet measurement
-						Patches[i].PatchType = cb.Patches[cbNextPos].PatchType;
+						Patches[i].PatchType = cbPatch.PatchType;
 
-						// What is the maximum signal around here?
-						double noPatchSignal = 100.0;
+						// Expected coverage of the patch in percent
+						double expectedCoverage = 100.0;
 						if (cbPatch.PatchType == "SD")
 						{
-							noPatchSignal = 100.0;
+							expectedCoverage = 100.0;
 						}
 						if (cbPatch.PatchType == "DP" && cbPatch.PatchColor != 0)
 						{
 							// For DP the expected coverage is the reference PatchColors entry at
 							// the 1-based PatchColor; without a PatchColor it stays 100.
-							noPatchSignal = cb.Patches[cbNextPos].PatchColors[
-								cb.Patches[cbNextPos].PatchColor - 1];
+							expectedCoverage = cbPatch.PatchColors[cbPatch.PatchColor - 1];
 						}
 						if (cbPatch.PatchType == "SD0" || cbPatch.PatchType == "SD90")
 						{
-							noPatchSignal = 50;
+							expectedCoverage = 50;
 						}
 
 						// Determine expected signal in colorunits
@@ -816,7 +814,7 @@ namespace Zalterix.ColorLibrary
 							// Expected density at the given coverage using the Murray-Davies
 							// relation: at 100% with a reference density of 1.5 this gives 1.5; at
 							// 50% it gives about 0.28.
-							signalPatch = -Math.Log10(1 - noPatchSignal / 100 * (1 - Math.Pow(10, -cbMaxDens)));
+							signalPatch = -Math.Log10(1 - expectedCoverage / 100 * (1 - Math.Pow(10, -cbMaxDens)));
 						}
 
 						// Only SD and DP patches below 10% of the expected density become NO; SD0
