@@ -608,7 +608,7 @@ namespace Zalterix.ColorLibrary
 			// Some sanity and uniqueness checks
 			//
 			double paperDensThreshold = double.MaxValue;
-			CMYK cymkPaperThreshold = new CMYK();
+			CMYK cmykZero = new CMYK();
 			for (int i = 0; i < m_patches.Count; i++)
 			{
 				if (m_patches[i].PatchType == "CAL") // patch type ok..
@@ -618,7 +618,7 @@ namespace Zalterix.ColorLibrary
 					paperPatchesRemission.Add((Remission)m_patches[i].RemissionValue.Clone());
 					paperPatchesCMYK.Add((CMYK)m_patches[i].CMYK.Clone());
 
-					double dens = m_patches[i].CMYK.DensityCorrelation(cymkPaperThreshold);
+					double dens = m_patches[i].CMYK.DensityCorrelation(cmykZero);
 					paperDensThreshold = Math.Min(paperDensThreshold, dens);
 				}
 			}
@@ -632,7 +632,7 @@ namespace Zalterix.ColorLibrary
 			int usedPatches = 0;
 			for (int i = 0; i < paperPatches.Count; i++)
 			{
-				double dens = m_patches[paperPatches[i]].CMYK.DensityCorrelation(cymkPaperThreshold);
+				double dens = m_patches[paperPatches[i]].CMYK.DensityCorrelation(cmykZero);
 
 				if (dens < paperDensThreshold + 0.4)
 				{
