@@ -525,10 +525,10 @@ namespace Zalterix.ColorLibrary
 			m_lastZone = (int)zonePosEnd;
 
 			// check transitions
-			// O Check patch types and that we really have patches..
+			// Check patch types and that we really have patches..
 			CheckColorBar(cb, paperWhite);
 
-			// O remove all patches in the beginning and end that are of type
+			// Remove all patches in the beginning and end that are of type
 			// "NO". They are possibly caused by regmarks!
 			int offSetPatch = 0;
 			for (int i = 0; i < Patches.Count; i++)
@@ -628,7 +628,7 @@ namespace Zalterix.ColorLibrary
 				return false;
 			}
 
-			// Only compare to 
+			// Only average the CAL patches within 0.4 of the lightest one
 			int usedPatches = 0;
 			for (int i = 0; i < paperPatches.Count; i++)
 			{
@@ -709,7 +709,7 @@ namespace Zalterix.ColorLibrary
 				}
 			}
 			
-			// We assume, this is REALILY measurement white, bu the user has assumed something else ;-)
+			// We assume, this is REALLY measurement white, but the user has assumed something else ;-)
 			if (m_patches[0].LabValue != null && m_patches[0].LabValue.Reference == WhiteRefType.PaperWhite)
 			{
 				if (totalRemission == null)

@@ -121,7 +121,7 @@ namespace Zalterix.ColorLibrary
 		private string m_patchType;
 
         /// <summary>
-        /// Patch (type) names:  CAL (call), DP (density patch), SD (Saturation dot), NO (no patch)
+        /// Patch (type) names:  CAL (calibration), DP (density patch), SD (Saturation dot), NO (no patch)
         /// </summary>
 		public string PatchType
 		{
