@@ -528,7 +528,7 @@ namespace Zalterix.ColorLibrary
 			// Check patch types and that we really have patches..
 			CheckColorBar(cb, paperWhite);
 
-			// Remove all patches in the beginning and end that are of type
+			// Remove all patches at the beginning that are of type
 			// "NO". They are possibly caused by regmarks!
 			int offSetPatch = 0;
 			for (int i = 0; i < Patches.Count; i++)
